@@ -8,7 +8,6 @@ CREATE OR REPLACE TABLE tblRFXConcurso (
     numRequestID BIGINT AUTO_INCREMENT PRIMARY KEY,
     guidEntityIDFK CHAR(36) NOT NULL,
     strReference VARCHAR(50) NOT NULL,
-    strTitle VARCHAR(255),
     guidDocFolder CHAR(36)
 );
 
@@ -58,8 +57,7 @@ CREATE OR REPLACE TABLE tblAPIEntitiesInterface (
 CREATE OR REPLACE TABLE tblCRMUsers (
     guidUserID CHAR(36) PRIMARY KEY,
     guidEntityIDFK CHAR(36) NOT NULL,
-    strName VARCHAR(255),
-    strEmail VARCHAR(255)
+    strName VARCHAR(255)
 );
 
 CREATE OR REPLACE TABLE tblGSRAuthorizations (
@@ -69,8 +67,7 @@ CREATE OR REPLACE TABLE tblGSRAuthorizations (
 
 CREATE OR REPLACE TABLE tblRFXrequestDigitalCertificatesLnk (
     numRequestIDFK BIGINT NOT NULL,
-    strCertificateSerial VARCHAR(100),
-    strCertificateSubject VARCHAR(255)
+    strCertificateSerial VARCHAR(100)
 );
 
 CREATE OR REPLACE PROCEDURE usp_tblRFXConcurso_GetDataByReference(guidEntityId CHAR(36), strObjectReference VARCHAR(50))

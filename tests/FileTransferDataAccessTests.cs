@@ -148,7 +148,7 @@ namespace FileTransfer.DataAccess.Tests
         public void GetRequestDigitalCertificateReturnsTheRequestsCertificate()
         {
             long requestId = Insert("INSERT INTO tblRFXConcurso (guidEntityIDFK, strReference) VALUES (?, ?)", supplier, reference);
-            Insert("INSERT INTO tblRFXrequestDigitalCertificatesLnk VALUES (?, '01AB', 'CN=Signer')", requestId);
+            Insert("INSERT INTO tblRFXrequestDigitalCertificatesLnk VALUES (?, '01AB')", requestId);
             Assert.Equal("01AB", SingleRow(dataAccess.GetRequestDigitalCertificate(requestId))["strCertificateSerial"]);
         }
 
