@@ -7,8 +7,8 @@ using Xunit;
 namespace FileTransfer.DataAccess.Tests
 {
     /// <summary>
-    /// Runs each job on the MariaDB database of the shipped "solvelin2" connection string, on rows
-    /// that each test inserts under fresh GUIDs.
+    /// Runs each public call on the MariaDB database of the shipped "solvelin2" connection string, on
+    /// rows that each test inserts under fresh GUIDs.
     /// </summary>
     public class FileTransferDataAccessTests
     {
